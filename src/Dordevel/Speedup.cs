@@ -1,0 +1,23 @@
+using UnityEngine;
+
+namespace Dordevel
+{
+	public class Speedup : MonoBehaviour
+	{
+		public void Get()
+		{
+			GetComponent<SpriteRenderer>().enabled = false;
+		}
+
+		void Update()
+		{
+			// A null parent means it was detached; reshow it and re-pool.
+			if(transform.parent == null)
+			{
+				GetComponent<SpriteRenderer>().enabled = true;
+				
+				base.transform.parent = GameController.instance.scene.game.SpeedupsPool;
+			}
+		}
+	}
+}
