@@ -114,7 +114,7 @@ namespace Dordevel
 		public bool PlayingMessage = false;
 		public int PlayerScore;
 		public bool MessagePlayed = true;
-		public AdsController adscontrol;
+		public AdController adscontrol;
 
 		public TutorialPlayer tutorial;
 		public bool tutorial_playing = false;
@@ -264,6 +264,7 @@ namespace Dordevel
 
 		private void ConnectPlayerDataToGameScreen()
 		{
+			playerConnections.add = player.energy.Subscribe((e) => scene.livesPanel.lives = e);
 		}
 
 		void OnApplicationQuit()
@@ -373,6 +374,7 @@ namespace Dordevel
 		{
 			int score = 0;
 			score = 4 - place;
+			player.totalDistance += distance;
 			player.totalPoints += score;
 			Social.ReportScore(player.totalPoints, "YOUR_LEADERBOARD_ID", (bool b) =>
 			{

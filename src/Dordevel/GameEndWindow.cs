@@ -12,6 +12,7 @@ namespace Dordevel
 		public Button repeatButton;
 		public Button ratingButton;
 		public Text endText;
+		public Text[] places;
 
 		private PopupWindow window;
 
@@ -20,6 +21,28 @@ namespace Dordevel
 		}
 		void Start()
 		{
+		}
+
+		public void ShowResult(string name1, int distance1, string name2, int distance2, string name3, int distance3, bool isWinner)
+		{
+			ShowPlaces(new[] { name1, name2, name3 }, new[] { distance1, distance2, distance3 });
+			Setup(isWinner);
+		}
+
+		public void ShowResult(string name1, int distance1, string name2, int distance2, bool isWinner)
+		{
+			ShowPlaces(new[] { name1, name2 }, new[] { distance1, distance2 });
+			Setup(isWinner);
+		}
+
+		private void ShowPlaces(string[] names, int[] distances)
+		{
+			for (int i = 0; i < places.Length; i++)
+			{
+				places[i].gameObject.SetActive(i < names.Length);
+				if (i < names.Length)
+					places[i].text = (i + 1) + ". " + names[i] + " " + distances[i];
+			}
 		}
 
 		public void Setup(bool isWinner)

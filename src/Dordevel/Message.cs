@@ -26,6 +26,7 @@ namespace Dordevel
 					this.type = (MessageType)reader.ReadInt32();
 					this.status = reader.ReadBoolean();
 					this.value = reader.ReadSingle();
+					this.messageNum = reader.ReadInt32();
 				}
 			}
 			catch

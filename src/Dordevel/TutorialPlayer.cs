@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Dordevel
+{
+	public class TutorialPlayer : MonoBehaviour
+	{
+	}
+}
