@@ -30,12 +30,13 @@ namespace GooglePlayGames.BasicApi.Multiplayer
 			writer = new StreamWriter(stream) { AutoFlush = true };
 			Write("hello", name);
 			self = new Participant { ParticipantId = reader.ReadLine(), DisplayName = name };
+			var context = Engine.Context;
 			new Thread(() =>
 			{
 				try
 				{
 					for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
-						Engine.Context.Post(words => Handle((string[])words), line.Split('\t'));
+						context.Post(words => Handle((string[])words), line.Split('\t'));
 				}
 				catch (IOException)
 				{

@@ -201,7 +201,8 @@ namespace UnityEngine
 		private static float lastFrameTime;
 		private static int frameCount;
 		public const float FrameSeconds = 1f / 60f;
-		public static readonly FrameContext Context = new FrameContext();
+		/// <summary>Where other threads post to the frame loop; a new scene gets a new one, so old timers fall silent.</summary>
+		public static FrameContext Context { get; private set; } = new FrameContext();
 
 		/// <summary>Drops every object and coroutine, so that a new scene can be built.</summary>
 		public static void Reset()
@@ -209,7 +210,7 @@ namespace UnityEngine
 			GameObject.all.Clear();
 			coroutines.Clear();
 			Physics2D.contacts.Clear();
-			Context.Clear();
+			Context = new FrameContext();
 			lastFrameTime = Time.time;
 		}
 
@@ -327,13 +328,6 @@ namespace UnityEngine
 		private readonly ConcurrentQueue<(SendOrPostCallback, object)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
 
 		public override void Post(SendOrPostCallback callback, object state) => queue.Enqueue((callback, state));
-
-		internal void Clear()
-		{
-			while (queue.TryDequeue(out _))
-			{
-			}
-		}
 
 		internal void Drain()
 		{

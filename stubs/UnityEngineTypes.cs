@@ -203,7 +203,7 @@ namespace UnityEngine
 		{
 			calls.Add(method + "(" + string.Join(", ", args) + ")");
 			if (method == "startActivity")
-				StandIn.Print("device: " + this + " " + calls.Last());
+				StandIn.Print("device: " + className + " " + calls.Last());
 		}
 
 		public override string ToString() => className + (calls.Count == 0 ? "" : " " + string.Join(" ", calls));
