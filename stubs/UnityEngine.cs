@@ -198,6 +198,7 @@ namespace UnityEngine
 	{
 		internal static readonly Stopwatch clock = Stopwatch.StartNew();
 		private static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		private static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
 		private static float lastFrameTime;
 		private static int frameCount;
 		public const float FrameSeconds = 1f / 60f;
@@ -278,22 +279,24 @@ namespace UnityEngine
 		/// <summary>Calls the named method, private ones too; a Start that returns IEnumerator runs as a coroutine.</summary>
 		public static void Send(MonoBehaviour target, string message, params object[] args)
 		{
-			for (var type = target.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+			var key = (target.GetType(), message, args.Length);
+			if (!messages.TryGetValue(key, out var method))
 			{
-				var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.FirstOrDefault(m => m.Name == message && m.GetParameters().Length == args.Length);
-				if (method == null)
-					continue;
-				try
-				{
-					if (method.Invoke(target, args) is IEnumerator routine)
-						StartCoroutine(target, routine);
-				}
-				catch (TargetInvocationException e)
-				{
-					Console.WriteLine("exception in " + target.name + "." + message + ": " + e.InnerException);
-				}
+				for (var type = target.GetType(); method == null && type != typeof(MonoBehaviour); type = type.BaseType)
+					method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+						.FirstOrDefault(m => m.Name == message && m.GetParameters().Length == args.Length);
+				messages[key] = method;
+			}
+			if (method == null)
 				return;
+			try
+			{
+				if (method.Invoke(target, args) is IEnumerator routine)
+					StartCoroutine(target, routine);
+			}
+			catch (TargetInvocationException e)
+			{
+				Console.WriteLine("exception in " + target.name + "." + message + ": " + e.InnerException);
 			}
 		}
 
