@@ -39,9 +39,9 @@ public class OnlineTests : GameTest
 	public void InvitationsBringOneOrTwoFriendsIntoTheRace()
 	{
 		Engine.Run(1.2f);
-		using var bob = new Copy("Bob", port, "wait 4", "click Online", "click ViewInvites", "wait 3", "click Pause", "click Quit",
+		using var bob = new Copy("Bob", port, "wait 5", "click Online", "click ViewInvites", "wait 3", "click Pause", "click Quit",
 			"wait 8", "click ViewInvites", "wait 70", "quit");
-		Engine.Run(2.5f);
+		Engine.Run(3.5f);
 		Click("Online");
 		Click("InviteFriends");
 		Click("Invite1");
