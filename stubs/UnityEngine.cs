@@ -187,6 +187,7 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float time => (float)Engine.clock.Elapsed.TotalSeconds;
+		public static float realtimeSinceStartup => (float)Engine.clock.Elapsed.TotalSeconds;
 		public static float deltaTime { get; internal set; }
 	}
 

@@ -65,14 +65,14 @@ public abstract class GameTest : IDisposable
 		Click("Offline");
 	}
 
-	/// <summary>Runs frames until the condition holds, failing after the given time.</summary>
-	protected void WaitUntil(Func<bool> condition, float seconds)
+	/// <summary>Runs frames, step seconds at a time (0: one frame), until the condition holds, failing after the given time.</summary>
+	protected void WaitUntil(Func<bool> condition, float seconds, float step = 0.05f)
 	{
 		var end = Time.time + seconds;
 		while (!condition())
 		{
 			Assert.True(Time.time < end, "timed out; the screen shows:" + Environment.NewLine + Screen);
-			Engine.Run(0.05f);
+			Engine.Run(step);
 		}
 	}
 

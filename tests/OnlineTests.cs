@@ -78,6 +78,35 @@ public class OnlineTests : GameTest
 	}
 
 	[Fact]
+	public void AGuestCountsDownTheStartDelayThatTheHostSends()
+	{
+		using var bob = new Copy("Bob", port, "wait 1.5", "click Online", "click FastMatch", "wait 8", "quit");
+		WaitUntil(() => bob.Output.Contains("[Online: Online]"), 15);
+		Engine.Reset();
+		Restart();
+		Engine.Run(1.2f);
+		Click("Online");
+		Click("FastMatch");
+		WaitUntil(() => game.startText.text == "3", 15, 0);
+		var shown = Time.time;
+		WaitUntil(() => game.startText.text == "", 1, 0);
+		Assert.True(Time.time - shown > 0.09f);
+	}
+
+	[Fact]
+	public void AGuestPlacesTheHostsMapFromItsStartToItsEnd()
+	{
+		StartRace(5);
+		Engine.Run(3f);
+		Click("Pause");
+		Click("Quit");
+		game.ResetGame();
+		game.InitNinja("p2", NinjasColors.Black, true);
+		game.SetMap(new byte[] { 1, 2, 3 });
+		Assert.Equal(new[] { -8f, -4f, 2f }, game.Backgrounds[1].GetComponentsInChildren<Barrel>().Select(b => b.transform.localPosition.x).OrderBy(x => x));
+	}
+
+	[Fact]
 	public void MessageBytesKeepEveryField()
 	{
 		var sent = new Message(MessageType.distance) { status = true, value = 12.5f, messageNum = 42 };

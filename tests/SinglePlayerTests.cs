@@ -108,7 +108,7 @@ public class SinglePlayerTests : GameTest
 		StandIn.Log.Clear();
 		Click("Close");
 		Assert.Null(Line("Game"));
-		Assert.Contains("[FastMatch", Line("Menu"));
+		Assert.DoesNotContain("[FastMatch", Line("Menu"));
 		Assert.True(Logged("ad: interstitial shown"));
 	}
 
@@ -183,9 +183,14 @@ public class SinglePlayerTests : GameTest
 		gc.player.energy.Value = 0;
 		gc.player.persistent.energyRechargeTime = DateTime.Now.AddSeconds(2);
 		Engine.Broadcast("OnApplicationPause", false);
+		Engine.Broadcast("OnApplicationPause", false);
 		Engine.Run(1.2f);
 		Assert.Matches("Lives: \"00:0[01]\"", Line("Lives"));
 		WaitUntil(() => gc.player.energy.Value == 1, 2);
+		var timerText = gc.scene.livesPanel.timerText.text;
+		Engine.Run(1.2f);
+		Assert.Equal(1, gc.player.energy.Value);
+		Assert.Equal(timerText, gc.scene.livesPanel.timerText.text);
 	}
 
 	[Fact]
@@ -271,18 +276,18 @@ public class SinglePlayerTests : GameTest
 	public void PublishResultReportsTheAchievementsThatTheResultEarns()
 	{
 		Engine.Run(1.1f);
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < 5; i++)
 			gc.PublishResult(1, 600, 30, 0);
 		foreach (var id in new[] { "FIRST_PLACE", "DISTANCE_600", "DISTANCE_450", "SPEED_30", "SPEED_20", "NO_BARRELS", "FIRST_STREAK_5" })
 			Assert.True(Logged("YOUR_ACHIEVEMENT_ID_" + id));
 		Assert.False(Logged("TOTAL_DISTANCE"));
-		gc.PublishResult(3, 6800, 0, 20);
+		gc.PublishResult(3, 7400, 0, 20);
 		Assert.Equal(10400, gc.player.totalDistance);
 		foreach (var id in new[] { "THIRD_PLACE", "TOTAL_DISTANCE_10253", "BARRELS_20" })
 			Assert.True(Logged("YOUR_ACHIEVEMENT_ID_" + id));
 		Assert.False(Logged("THIRD_STREAK_5"));
 		Assert.False(Logged("TOTAL_DISTANCE_42195"));
-		Assert.True(Logged("play games: reported YOUR_LEADERBOARD_ID 19"));
+		Assert.True(Logged("play games: reported YOUR_LEADERBOARD_ID 16"));
 	}
 
 	[Fact]

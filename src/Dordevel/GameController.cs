@@ -248,10 +248,12 @@ namespace Dordevel
 		}
 		private void StartEnergyTimer(double minutes)
 		{
+			timerConnections.DisconnectAll();
 			energyTimer = true;
 			player.persistent.energyRechargeTime = System.DateTime.Now.AddMinutes(minutes);
 			timerConnections.add = Observable.Timer(player.persistent.energyRechargeTime - System.DateTime.Now).Subscribe((_t) =>
 			{
+				timerConnections.DisconnectAll();
 				energyTimer = false;
 				player.energy.Value++;
 			});
@@ -392,7 +394,7 @@ namespace Dordevel
 				player.placeStreak++;
 			else
 			{
-				player.placeStreak = 0;
+				player.placeStreak = 1;
 				player.lastPlace = place;
 			}
 

@@ -225,6 +225,7 @@ namespace Dordevel
 
 		public void SetMap(byte[] Map) {
 			lastObjectDistance = startBarrelDistance;
+			lastBarrelIndex = 0;
 			barrelMap = Map;
 			FillBarrels (Backgrounds [1]);
 		}
@@ -295,16 +296,16 @@ namespace Dordevel
 					maxping = p;
 			}
 			// With average pings of 40 and 120 ms, the host counts down 220 ms. The two players
-			// are sent 20 and 100 ms, minus the time since the previous send.
+			// are sent 180 and 100 ms (220 less their ping), minus the time since the previous send.
 			StartOnlineGameAfter(maxping+100f);
 
 			//оставшееся время
-			float laststart = 0f;
+			long laststart = System.DateTime.Now.Ticks;
 			foreach (KeyValuePair<string, float> p in playersAveragePing) {
 				if (RaceManager.Instance != null) {
 					// DateTime ticks are 100 ns, so dividing by 10000 gives milliseconds.
 					float delay = (System.DateTime.Now.Ticks - laststart) / 10000f;
-					RaceManager.Instance.SendStart ((p.Value - maxping + 100f) - delay, p.Key);
+					RaceManager.Instance.SendStart ((maxping - p.Value + 100f) - delay, p.Key);
 					laststart = System.DateTime.Now.Ticks;
 				}
 
@@ -316,7 +317,7 @@ namespace Dordevel
 			if (playersPingCount.ContainsKey (participantId)) {
 				// Half the round trip is taken as the ping. If the echoed time is 1000 ms and now
 				// is 1080 ms, the ping is 40 ms.
-				float ping = (DateTime.Now.Ticks / 10000 - ticks) / 2;
+				float ping = (Time.realtimeSinceStartup * 1000f - ticks) / 2;
 				Debug.Log ("Ping " + participantId + " " + ping);
 				playersPings [participantId] [playersPingCount [participantId]] = ping;
 				playersPingCount [participantId]++;
@@ -461,6 +462,8 @@ namespace Dordevel
 						}
 					}
 
+					if (lastBarrelIndex == barrelMap.Length)
+						break;
 					isSpeedup = barrelMap[lastBarrelIndex] > 128;
 					nextObject = (isSpeedup) ? lastObjectDistance + barrelStep * (barrelMap[lastBarrelIndex] - 128) :
 							lastObjectDistance + barrelStep * barrelMap[lastBarrelIndex];
@@ -489,12 +492,12 @@ namespace Dordevel
 		}
 
 		private Barrel GetBarrel () {
-			return BarrelsPool.GetChild (UnityEngine.Random.Range (0, BarrelsPool.childCount-1))
+			return BarrelsPool.GetChild (UnityEngine.Random.Range (0, BarrelsPool.childCount))
 				.GetComponent<Barrel> ();
 		}
 
 		private Speedup GetSpeedup () {
-			return SpeedupsPool.GetChild (UnityEngine.Random.Range (0, SpeedupsPool.childCount-1))
+			return SpeedupsPool.GetChild (UnityEngine.Random.Range (0, SpeedupsPool.childCount))
 				.GetComponent<Speedup> ();
 		}
 

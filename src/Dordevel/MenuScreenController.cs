@@ -48,7 +48,7 @@ namespace Dordevel
 
         public void ShowMain()
         {
-            ShowButtons(2);
+            ShowButtons(0);
         }
 
         public void ShowOnline()

@@ -196,7 +196,7 @@ namespace Dordevel
 
 		public void SendPing(string participantId)
 		{
-			Send(new Message(MessageType.ping) { value = DateTime.Now.Ticks / 10000 }.bytes, true, participantId);
+			Send(new Message(MessageType.ping) { value = Time.realtimeSinceStartup * 1000f }.bytes, true, participantId);
 		}
 
 		public void SendStart(float milliseconds, string participantId)
