@@ -133,10 +133,10 @@ namespace Dordevel
 		{
 			gameStatic = ReadGameDataFromDisk();
 
-			PlayerData pp = ReadPlayerFromDisk();
-			if (pp != null)
+			PlayerData savedPlayer = ReadPlayerFromDisk();
+			if (savedPlayer != null)
 			{
-				player = pp;
+				player = savedPlayer;
 			}
 			else
 
@@ -177,17 +177,15 @@ namespace Dordevel
 
 		public static GameData ReadGameDataFromDisk()
 		{
-			GameData sp = null;
-			TextAsset ddd = Resources.Load("StaticData") as TextAsset;
-			var ms = new MemoryStream(ddd.bytes);
+			TextAsset staticData = Resources.Load("StaticData") as TextAsset;
+			var ms = new MemoryStream(staticData.bytes);
 			IFormatter formatter = new BinaryFormatter();
-			sp = formatter.Deserialize(ms) as GameData;
-			return sp;
+			return formatter.Deserialize(ms) as GameData;
 		}
 
 		public PlayerData ReadPlayerFromDisk()
 		{
-			PlayerData sp = null;
+			PlayerData savedPlayer = null;
 			if (File.Exists(savePath))
 			{
 				FileStream fs = null;
@@ -195,7 +193,7 @@ namespace Dordevel
 				{
 					BinaryFormatter bf = new BinaryFormatter();
 					fs = File.Open(savePath, FileMode.Open);
-					sp = bf.Deserialize(fs) as PlayerData;
+					savedPlayer = bf.Deserialize(fs) as PlayerData;
 					fs.Close();
 				}
 				catch (Exception e)
@@ -205,7 +203,7 @@ namespace Dordevel
 					Debug.LogError("player deserialization error: " + e.Message);
 				}
 			}
-			return sp;
+			return savedPlayer;
 		}
 
 		private void SavePlayerData()
@@ -259,8 +257,8 @@ namespace Dordevel
 			});
 			timerConnections.add = Observable.Interval(new System.TimeSpan(0, 0, 1)).Subscribe((_) =>
 			{
-				var r = (player.persistent.energyRechargeTime - System.DateTime.Now);
-				scene.livesPanel.timerText.text = ((int)r.TotalMinutes).ToString("00") + ":" + r.Seconds.ToString("00");
+				var remaining = player.persistent.energyRechargeTime - System.DateTime.Now;
+				scene.livesPanel.timerText.text = ((int)remaining.TotalMinutes).ToString("00") + ":" + remaining.Seconds.ToString("00");
 			});
 		}
 
@@ -280,12 +278,12 @@ namespace Dordevel
 
 		private void LoadPlayerData()
 		{
-			var ppd = ReadPlayerFromDisk();
+			var savedPlayer = ReadPlayerFromDisk();
 
-			if (ppd != null)
+			if (savedPlayer != null)
 			{
-				player.energy.Value = ppd.energy.Value;
-				player.sound.Value = ppd.sound.Value;
+				player.energy.Value = savedPlayer.energy.Value;
+				player.sound.Value = savedPlayer.sound.Value;
 
 			}
 		}
@@ -374,8 +372,7 @@ namespace Dordevel
 
 		public void PublishResult(int place, int distance, int maxspeed, int barrels)
 		{
-			int score = 0;
-			score = 4 - place;
+			int score = 4 - place;
 			player.totalDistance += distance;
 			player.totalPoints += score;
 			Social.ReportScore(player.totalPoints, "YOUR_LEADERBOARD_ID", (bool b) =>
