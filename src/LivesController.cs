@@ -10,13 +10,13 @@ public class LivesController : MonoBehaviour
     public int lives;
     public Text timerText;
 
-    private Image[] sheets;
+    private Image[] hearts;
 
     // Use this for initialization
     void Start()
     {
         // Cached once, so hearts added later are never updated.
-        sheets = lives_panel.GetComponentsInChildren<Image>();
+        hearts = lives_panel.GetComponentsInChildren<Image>();
     }
 
     public void SetLives()
@@ -31,11 +31,11 @@ public class LivesController : MonoBehaviour
         {
             lives_panel.SetActive(true);
             timer_panel.SetActive(false);
-            foreach (Image sheet in sheets)
+            foreach (Image heart in hearts)
             {
                 // The last count siblings show full hearts and the earlier ones crossed; with 3
                 // hearts and count 2, index 0 is crossed and indices 1 and 2 are full.
-                if (sheets.Length - sheet.transform.GetSiblingIndex() <= count) sheet.sprite = heart_sprite; else sheet.sprite = heart_crossed_sprite;
+                if (hearts.Length - heart.transform.GetSiblingIndex() <= count) heart.sprite = heart_sprite; else heart.sprite = heart_crossed_sprite;
             }
             
         }
