@@ -126,11 +126,11 @@ namespace Dordevel
 		void ScaleShadow(float bodyHeight)
 		{
 			// Heights outside 0..1 are clamped, so the shadow stays between max and min scale.
-			var hc = Mathf.Clamp01(bodyHeight);
-			var scaleMax = Mathf.Lerp(shadowMaxScale, shadowMinScale, hc);
+			var clampedHeight = Mathf.Clamp01(bodyHeight);
+			var scale = Mathf.Lerp(shadowMaxScale, shadowMinScale, clampedHeight);
 			// x uses the square of the factor, so the shadow narrows faster than it flattens. A
 			// factor of 0.5 gives x 0.25 and y 0.5.
-			shadow.localScale = new Vector3(scaleMax*scaleMax, scaleMax, 1);
+			shadow.localScale = new Vector3(scale*scale, scale, 1);
 		}
 
 		void ComputePosition()
@@ -153,7 +153,7 @@ namespace Dordevel
 			// isReady.
 			if(!onStart)
 			{
-				if(gtscoroutine != null) StopCoroutine(gtscoroutine);
+				if(goToStartCoroutine != null) StopCoroutine(goToStartCoroutine);
 
 				transform.localPosition = new Vector2(-width/2, transform.localPosition.y);
 
@@ -242,7 +242,7 @@ namespace Dordevel
 			{
 				NinjaAnimator.SetBool("run", true);
 			}
-			gtscoroutine = StartCoroutine(GoToStartRunPosition());
+			goToStartCoroutine = StartCoroutine(GoToStartRunPosition());
 		}
 		
 		public void StopRunning()
@@ -255,12 +255,11 @@ namespace Dordevel
 			}
 		}
 
-		Coroutine gtscoroutine;
+		Coroutine goToStartCoroutine;
 		float pctDone = 0;
 		IEnumerator GoToStartRunPosition()
 		{
 			Vector3 move_vector = Vector3.zero;
-			float startDist = 0 - transform.localPosition.x;
 
 			onStart = false;
 			Debug.Log(gameObject.name+"runspeed = "+runSpeed);
