@@ -410,10 +410,10 @@ namespace Dordevel
 		/// objects tagged barrel or speedup are detached, to the scene root.
 		/// </summary>
 		private void ClearBg () {
-			var balance = new List<Transform> ();
+			var children = new List<Transform> ();
 			for (int i = 0; i < Backgrounds.Length; i++) {
-				Backgrounds [i].GetComponentsInChildren<Transform> (balance);
-				foreach (Transform t in balance) {
+				Backgrounds [i].GetComponentsInChildren<Transform> (children);
+				foreach (Transform t in children) {
 					if (t.tag == "barrel" || t.tag == "speedup")
 						t.SetParent (null);
 				}
@@ -425,8 +425,8 @@ namespace Dordevel
 		/// places map objects until the next one lies at least half a width into the tile.
 		/// </summary>
 		private void FillBarrels (Transform bgTransform) {
-			var balance = new List<Transform> ();
-			bgTransform.GetComponentsInChildren<Transform> (balance);
+			var children = new List<Transform> ();
+			bgTransform.GetComponentsInChildren<Transform> (children);
 
 
 			distanceText.text = currentDistanceText.ToString ();
@@ -436,7 +436,7 @@ namespace Dordevel
 				currentDistanceText += distanceStep;
 			}
 
-			foreach (Transform t in balance) {
+			foreach (Transform t in children) {
 				if (t.tag == "barrel" || t.tag == "speedup")
 					t.SetParent (null);
 			}
@@ -477,18 +477,18 @@ namespace Dordevel
 		}
 
 		private void PutBarrel (Transform bgTransform, int tracknum, float position) {
-			var bar = GetBarrel ();
-			bar.transform.parent = bgTransform;
+			var barrel = GetBarrel ();
+			barrel.transform.parent = bgTransform;
 			// Each track's objects go on their own layer: track 0 uses 11, track 2 uses 13.
-			bar.gameObject.layer = 11 + tracknum;
-			bar.transform.localPosition = new Vector2 (position, Tracks [tracknum].position.y);
+			barrel.gameObject.layer = 11 + tracknum;
+			barrel.transform.localPosition = new Vector2 (position, Tracks [tracknum].position.y);
 		}
 
 		private void PutSpeedup (Transform bgTransform, int tracknum, float position) {
-			var bar = GetSpeedup ();
-			bar.transform.parent = bgTransform;
-			bar.gameObject.layer = 11 + tracknum;
-			bar.transform.localPosition = new Vector2 (position, Tracks [tracknum].position.y);
+			var speedup = GetSpeedup ();
+			speedup.transform.parent = bgTransform;
+			speedup.gameObject.layer = 11 + tracknum;
+			speedup.transform.localPosition = new Vector2 (position, Tracks [tracknum].position.y);
 		}
 
 		private Barrel GetBarrel () {
@@ -506,7 +506,7 @@ namespace Dordevel
 			Ninja ninja = null;
 			if (null != ninjaTransform) {
 				ninjaTransform.parent = Tracks [track];
-				ninjaTransform.localPosition = new Vector2 (ninjaStartPos.x, ninjaStartPos.y);
+				ninjaTransform.localPosition = ninjaStartPos;
 				ninja = ninjaTransform.GetComponent<Ninja> ();
 				ninja.SetTrack (track);
 			}
@@ -516,7 +516,7 @@ namespace Dordevel
 		private void HideNinjas () {
 			foreach (Transform t in ColoredNinjas) {
 				t.parent = NinjasPool;
-				t.localPosition = new Vector2 (ninjaStartPos.x, ninjaStartPos.y);
+				t.localPosition = ninjaStartPos;
 			}
 		}
 			
@@ -581,7 +581,7 @@ namespace Dordevel
 			if (time < 0f)
 				time = 0;
 			var t = new TimeSpan (0, 0, Mathf.FloorToInt (time));
-			timerText.text = t.Minutes.ToString("00")+":"+t.Seconds.ToString("00").ToString();
+			timerText.text = t.Minutes.ToString("00")+":"+t.Seconds.ToString("00");
 		}
 
 		public void EndRun () {
@@ -639,9 +639,9 @@ namespace Dordevel
 			GameController.instance.adscontrol.ShowInterstitial ();
             GameController.instance.scene.results.gameObject.SetActive(true);
 
-            string sta = (Ninjas[res_ids[0]] == playerControlledNinja ? "WIN" : "LOSE");
+            string runResult = (Ninjas[res_ids[0]] == playerControlledNinja ? "WIN" : "LOSE");
             var analyticsParameters = new Dictionary<string, object> {
-			    { "Run Result", sta }
+			    { "Run Result", runResult }
 			};
             Amplitude.Instance.logEvent("EndRun", analyticsParameters);
 
