@@ -13,7 +13,7 @@ public class OnlineTests : GameTest
 	public void FastMatchRacesTwoCopiesToTheSameResults()
 	{
 		Engine.Run(1.2f);
-		using var bob = new Copy("Bob", port, "wait 1.5", "click Online", "click FastMatch", "wait 8", "click Jump", "wait 62", "quit");
+		using var bob = new Copy("Bob", port, "wait 1.5", "click Online", "click FastMatch", "wait 3", "click Jump", "wait 67", "quit");
 		Click("Online");
 		Click("FastMatch");
 		WaitUntil(() => Line("Menu").Contains("\"Connecting 50%\""), 2);
